@@ -5,6 +5,9 @@ namespace Autodesk.Gis.Fdo.Utilities.UserMgr
 {
 	using System;
 
+	/// <summary>libpq's query result, PGresult.</summary>
+	internal struct FdoDbUserReader { }
+
 	/// \brief
 	/// The DbUserReader is a read only forward only reader for user info.
 	public class DbUserReader : Runtime.Disposable
@@ -20,6 +23,18 @@ namespace Autodesk.Gis.Fdo.Utilities.UserMgr
 			// FdoDbUserReader.
 			return (FdoDbUserReader*)(this.UnmanagedObject.ToPointer());
 		}
+
+		private int row = -1;
+
+		public unsafe bool ReadNext() { return ++row < PQntuples(GetImpObj()); }
+
+		public unsafe string GetName() { return Marshal.PtrToStringUTF8(PQgetvalue(GetImpObj(), row, 0)); }
+
+		protected override unsafe void ReleaseUnmanagedObject() { PQclear(GetImpObj()); }
+
+		[DllImport("libpq")] static extern unsafe int PQntuples(FdoDbUserReader* result);
+		[DllImport("libpq")] static extern unsafe System.IntPtr PQgetvalue(FdoDbUserReader* result, int row, int column);
+		[DllImport("libpq")] internal static extern unsafe void PQclear(FdoDbUserReader* result);
 
         /// <summary>
         /// Method to explicitly dispose of the object which in this case is a simple wrapper around a C++ pointer.

@@ -1,0 +1,6 @@
+namespace Autodesk.Gis.Common
+{
+    public class StringCollection : System.Collections.Specialized.StringCollection
+    {
+    }
+}
