@@ -68,8 +68,7 @@ namespace Autodesk.Gis.Fdo.Utilities.UserMgr
         /// </summary>
         internal unsafe FdoUserManager* GetImpObj()
         {
-            System.IntPtr t = UnmanagedObject;
-            return (FdoUserManager*)t.ToPointer();
+            return (FdoUserManager*)UnmanagedObject.ToPointer();
         }
 
         public void Close()
