@@ -3,8 +3,6 @@ using System.Runtime.InteropServices;
 
 namespace Autodesk.Gis.Fdo.Utilities.UserMgr
 {
-	using System;
-
 	/// <summary>libpq's query result, PGresult.</summary>
 	internal struct FdoDbUserReader { }
 
